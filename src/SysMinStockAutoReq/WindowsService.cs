@@ -30,7 +30,7 @@ namespace SysMinStockAutoReq
 
         protected override void OnStart(string[] args)
         {
-            SRVLib.ProgramPath = Application.StartupPath;
+            SRVLib.ProgramPath = Application.StartupPath + "\\";
             SRVLib.GetSystemIni();
             timer = new System.Timers.Timer(5000d); // 5000 milliseconds = 5 seconds, so the procedure will run every 5 seconds
             timer.AutoReset = true;
@@ -197,10 +197,12 @@ FROM (
         }
         protected override void OnPause()
         {
+            timer.Stop();
             base.OnPause();
         }
         protected override void OnContinue()
         {
+            timer.Start();
             base.OnContinue();
         }
         protected override void OnShutdown()
