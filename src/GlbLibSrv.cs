@@ -711,9 +711,9 @@ public class GlbLibSrv
 					}
 				}
 				string MiktarAlani = "QUANTITY" + drDetay["QTYSELECT"].ToString();
-				// When the detail table has a PRICE column, the foreign total always takes TOTAL,
-				// so the quantity-times-price branch below is reached only without that column.
-				if(dtFisDetay.Columns.IndexOf("PRICE") > -1)
+				// Without a PRICE column the foreign total takes TOTAL; with it, a positive
+				// quantity times PRICE.
+				if(dtFisDetay.Columns.IndexOf("PRICE") == -1)
 					DovizliGenelToplam += FieldToFloat(drDetay["TOTAL"]);
 				else if(FieldToFloat(drDetay[MiktarAlani]) > 0)
 					DovizliGenelToplam += FieldToFloat(drDetay[MiktarAlani]) * FieldToFloat(drDetay["PRICE"]);
@@ -1538,7 +1538,7 @@ public class GlbLibSrv
 		ArrayList VReturn = new ArrayList();
 		for(int i = 0; i <= SendData.Columns.Count - 1; i++)
 		{
-			AddParams(VReturn, SendData.Columns[i].ColumnName, SendData.Rows[i]);
+			AddParams(VReturn, SendData.Columns[i].ColumnName, SendData.Rows[0][i]);
 		}
 		return VReturn;
 	}
@@ -1988,8 +1988,7 @@ public class GlbLibSrv
 	}
 
 	/// <summary>
-	/// Maps Turkish letters to ASCII. Lowercase ı becomes uppercase I, while the other lowercase
-	/// letters stay lowercase.
+	/// Maps Turkish letters to ASCII, each keeping its case.
 	/// </summary>
 	public string TurkceToEng(string SendText)
 	{
@@ -2001,7 +2000,7 @@ public class GlbLibSrv
 		SendText = SendText.Replace("Ü", "U");
 		SendText = SendText.Replace("Ç", "C");
 		SendText = SendText.Replace("Ö", "O");
-		SendText = SendText.Replace("ı", "I");
+		SendText = SendText.Replace("ı", "i");
 		SendText = SendText.Replace("ş", "s");
 		SendText = SendText.Replace("ğ", "g");
 		SendText = SendText.Replace("ü", "u");
