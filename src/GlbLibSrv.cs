@@ -2010,7 +2010,7 @@ public class GlbLibSrv
 	}
 
 	/// <summary>
-	/// Closes the shared connection after filling and returns true even when it could not connect.
+	/// Closes the shared connection after filling; returns false when it could not connect.
 	/// </summary>
 	public bool BuildDataSet(string SQL, string tblname, DataSet dset)
 	{
@@ -2021,7 +2021,7 @@ public class GlbLibSrv
 			dbGlobal.Close();
 			return true;
 		}
-		else return true;
+		else return false;
 
 	} 
 
@@ -2391,8 +2391,7 @@ public class GlbLibSrv
 		bs.CurrCode = dr["CURRCODE"].ToString();
 		bs.CurrCodeTrans = bs.CurrCode;
 		bs.CurrDate = StrToDateTime(dr["CURRDATE"].ToString());
-		// CURREXC is read through StrToInt, so a fractional rate is rounded to a whole number.
-		bs.CurrExc = StrToInt(dr["CURREXC"].ToString());
+		bs.CurrExc = StrToFloat(dr["CURREXC"].ToString());
 		bs.CurrDebit = bs.Debit;
 		bs.CurrCredit = bs.Credit;
 		AddBankTrans(bs);
@@ -2461,7 +2460,7 @@ public class GlbLibSrv
 		cs.CurrCode = dr["CURRCODE"].ToString();
 		cs.CurrCodeTrans = cs.CurrCode;
 		cs.CurrDate = StrToDateTime(dr["CURRDATE"].ToString());
-		cs.CurrExc = StrToInt(dr["CURREXC"].ToString());
+		cs.CurrExc = StrToFloat(dr["CURREXC"].ToString());
 		cs.CurrDebit = cs.Debit;
 		cs.CurrCredit = cs.Credit;
 		AddCashTrans(cs);
@@ -2536,7 +2535,7 @@ public class GlbLibSrv
 		ex.CurrCode = dr["CURRCODE"].ToString();
 		ex.CurrCodeTrans = ex.CurrCode;
 		ex.CurrDate = StrToDateTime(dr["CURRDATE"].ToString());
-		ex.CurrExc = StrToInt(dr["CURREXC"].ToString());
+		ex.CurrExc = StrToFloat(dr["CURREXC"].ToString());
 		ex.CurrDebit = ex.Debit;
 		ex.CurrCredit = ex.Credit;
 
@@ -3137,7 +3136,7 @@ public class GlbLibSrv
 			{
 				SqlStr = "SELECT ISNULL(MAX(" + fieldname + "),'') MAXFIELD " +
 						" FROM " + tblname + " (NOLOCK) "; 
-				SqlStr = SqlStr + " WHERE LEN(RECEIPTNO) = (SELECT MAX(LEN(RECEIPTNO)) FROM " + tblname + " (NOLOCK) )";
+				SqlStr = SqlStr + " WHERE LEN(" + fieldname + ") = (SELECT MAX(LEN(" + fieldname + ")) FROM " + tblname + " (NOLOCK) )";
 			} 
 			else
 			{

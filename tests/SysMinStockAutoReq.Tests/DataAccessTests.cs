@@ -1,5 +1,8 @@
 using System;
 using System.Collections;
+using System.Data;
+using System.Net;
+using System.Net.Sockets;
 using Xunit;
 
 public class DataAccessTests : IClassFixture<StandIn>
@@ -42,5 +45,25 @@ public class DataAccessTests : IClassFixture<StandIn>
 
 		Assert.Null(lib.GetDataTable("SELECT * FROM NOSUCHTABLE"));
 		Assert.Contains("no such table: NOSUCHTABLE", server.Log);
+	}
+
+	[Fact]
+	public void AnUnreachableServerFallsBackToTheMirror()
+	{
+		var closed = new TcpListener(IPAddress.Loopback, 0);
+		closed.Start();
+		int port = ((IPEndPoint)closed.LocalEndpoint).Port;
+		closed.Stop();
+		// A short connect timeout keeps SqlClient's retries against the unreachable server short.
+		var lib = new GlbLibSrv { ServerName = "127.0.0.1," + port + ";Connect Timeout=2", MirrorServer = "127.0.0.1," + server.Port, DatabaseName = "ERP", Companyid = 1, ProgramPath = server.Folder + "/" };
+		Assert.False(lib.Connectdb());
+		Assert.NotEqual("", lib.ConHata);
+		Assert.Equal(7, lib.GetScalarValue("SELECT 7"));
+		Assert.Contains(server.Port.ToString(), lib.dbGlobal.DataSource);
+
+		Assert.False(lib.BuildDataSet("SELECT * FROM STOCK", "STOCK", new DataSet()));
+		var data = new DataSet();
+		Assert.True(server.Connect().BuildDataSet("SELECT * FROM STOCK", "STOCK", data));
+		Assert.Equal(typeof(int), data.Tables["STOCK"].Columns["STOCKID"].DataType);
 	}
 }
