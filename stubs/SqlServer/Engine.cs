@@ -234,11 +234,9 @@ class Session : IDisposable
 {
 	readonly SqliteConnection conn;
 	SqliteTransaction tx;
-	public string Database;
 
 	public Session(string database)
 	{
-		Database = database;
 		conn = new SqliteConnection(new SqliteConnectionStringBuilder
 		{
 			DataSource = Path.Combine(Engine.DataFolder, database + ".db"),
@@ -439,15 +437,10 @@ CREATE TEMP VIEW syscolumns AS SELECT o.id, p.name FROM sysobjects o JOIN pragma
 		var names = pars == "" ? new string[0] : pars.Split(',');
 		var scope = new Dictionary<string, object>();
 		for (int k = 0; k < names.Length; k++) scope[names[k]] = k < args.Count ? Value(args[k], vars) : null;
-		RunBatchInScope(body, scope, sink);
+		foreach (var statement in Engine.SplitStatements(Engine.Tokenize(body))) Exec(statement, scope, sink);
 		for (int k = 0; k < args.Count && k < names.Length; k++)
 			if (args[k].Count == 2 && args[k][0].Kind == 'v' && (args[k][1].Is("OUTPUT") || args[k][1].Is("OUT")))
 				vars[args[k][0].Text] = scope[names[k]];
-	}
-
-	void RunBatchInScope(string body, Dictionary<string, object> scope, ResultSink sink)
-	{
-		foreach (var st in Engine.SplitStatements(Engine.Tokenize(body))) Exec(st, scope, sink);
 	}
 
 	object Value(List<Tok> arg, Dictionary<string, object> vars)
