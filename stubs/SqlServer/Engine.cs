@@ -338,12 +338,12 @@ CREATE TEMP VIEW syscolumns AS SELECT o.id, p.name FROM sysobjects o JOIN pragma
 		cmd.Transaction = tx;
 		cmd.CommandText = lastSql = Engine.Translate(st);
 		foreach (var name in st.Where(t => t.Kind == 'v').Select(t => t.Text).Distinct())
-		{
-			if (!vars.TryGetValue(name, out var value)) throw new Exception("Must declare the scalar variable \"" + name + "\".");
-			cmd.Parameters.AddWithValue(name, Engine.ToSqlite(value));
-		}
+			cmd.Parameters.AddWithValue(name, Engine.ToSqlite(Variable(vars, name)));
 		return cmd.ExecuteReader();
 	}
+
+	static object Variable(Dictionary<string, object> vars, string name) =>
+		vars.TryGetValue(name, out var value) ? value : throw new Exception("Must declare the scalar variable \"" + name + "\".");
 
 	/// <summary>The declared SQL types of the last statement's result columns (null for an expression).</summary>
 	string[] Decltypes(int count)
@@ -446,11 +446,7 @@ CREATE TEMP VIEW syscolumns AS SELECT o.id, p.name FROM sysobjects o JOIN pragma
 	object Value(List<Tok> arg, Dictionary<string, object> vars)
 	{
 		var a = arg.Where(t => !t.Is("OUTPUT") && !t.Is("OUT")).ToList();
-		if (a.Count == 1 && a[0].Kind == 'v')
-		{
-			if (!vars.TryGetValue(a[0].Text, out var v)) throw new Exception("Must declare the scalar variable \"" + a[0].Text + "\".");
-			return v;
-		}
+		if (a.Count == 1 && a[0].Kind == 'v') return Variable(vars, a[0].Text);
 		a.Insert(0, new Tok { Text = "SELECT", Kind = 'w' });
 		using var r = Reader(a, vars);
 		return r.Read() ? r.GetValue(0) : null;

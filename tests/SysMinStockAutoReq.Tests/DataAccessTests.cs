@@ -1,5 +1,4 @@
 using System;
-using System.Collections;
 using System.Data;
 using System.Net;
 using System.Net.Sockets;
@@ -10,36 +9,29 @@ public class DataAccessTests : IClassFixture<StandIn>
 	readonly StandIn server;
 	public DataAccessTests(StandIn server) { this.server = server; }
 
-	ArrayList Params(GlbLibSrv lib, params object[] nameValues)
-	{
-		var list = new ArrayList();
-		for (int i = 0; i < nameValues.Length; i += 2) lib.AddParams(list, (string)nameValues[i], nameValues[i + 1]);
-		return list;
-	}
-
 	[Fact]
 	public void InsertUpdateReadAndTransactionsThroughGlbLibSrv()
 	{
 		var lib = server.Connect();
-		lib.InsertTable("STOCK", Params(lib, "COMPANYID", 1, "STOCKID", 501, "STOCKNO", "V-501", "QUANTITYMIN", 2.5, "STATUS", 2));
-		lib.UpdateTable("STOCK", Params(lib, "STOCKNAME", "Vida", "MINORDERQUANTITY", 4), "STOCKID = 501");
-		lib.InsertTable("REQUEST", Params(lib, "COMPANYID", 1, "CPERIODID", 0, "RECEIPTID", 501, "TRANSTYPE", 322, "TRANSDATE", new DateTime(2026, 5, 4)));
+		lib.InsertTable("STOCK", StandIn.Params(lib, "COMPANYID", 1, "STOCKID", 501, "STOCKNO", "V-501", "QUANTITYMIN", 2.5, "STATUS", 2));
+		lib.UpdateTable("STOCK", StandIn.Params(lib, "STOCKNAME", "Vida", "MINORDERQUANTITY", 4), "STOCKID = 501");
+		lib.InsertTable("REQUEST", StandIn.Params(lib, "COMPANYID", 1, "CPERIODID", 0, "RECEIPTID", 501, "TRANSTYPE", 322, "TRANSDATE", new DateTime(2026, 5, 4)));
 
-		var stock = lib.GetDataTableParam("SELECT * FROM STOCK WHERE STOCKID = @STOCKID", Params(lib, "STOCKID", 501));
+		var stock = lib.GetDataTableParam("SELECT * FROM STOCK WHERE STOCKID = @STOCKID", StandIn.Params(lib, "STOCKID", 501));
 		Assert.Equal(typeof(int), stock.Columns["STOCKID"].DataType);
 		Assert.Equal(typeof(string), stock.Columns["STOCKNAME"].DataType);
 		Assert.Equal(typeof(double), stock.Columns["QUANTITYMIN"].DataType);
 		Assert.Equal("Vida", stock.Rows[0]["STOCKNAME"]);
 		Assert.Equal(4.0, stock.Rows[0]["MINORDERQUANTITY"]);
-		var request = lib.GetDataTableParam("SELECT TRANSDATE FROM REQUEST WHERE TRANSDATE = @TRANSDATE", Params(lib, "TRANSDATE", new DateTime(2026, 5, 4)));
+		var request = lib.GetDataTableParam("SELECT TRANSDATE FROM REQUEST WHERE TRANSDATE = @TRANSDATE", StandIn.Params(lib, "TRANSDATE", new DateTime(2026, 5, 4)));
 		Assert.Equal(new DateTime(2026, 5, 4), request.Rows[0]["TRANSDATE"]);
 
 		lib.BeginTransaction();
-		lib.InsertTable("STOCK", Params(lib, "COMPANYID", 1, "STOCKID", 502));
+		lib.InsertTable("STOCK", StandIn.Params(lib, "COMPANYID", 1, "STOCKID", 502));
 		lib.RollBackTransaction();
 		Assert.Equal(0, lib.GetDataTable("SELECT * FROM STOCK WHERE STOCKID = 502").Rows.Count);
 		lib.BeginTransaction();
-		lib.InsertTable("STOCK", Params(lib, "COMPANYID", 1, "STOCKID", 503));
+		lib.InsertTable("STOCK", StandIn.Params(lib, "COMPANYID", 1, "STOCKID", 503));
 		lib.CommitTransaction();
 		Assert.Equal(1, lib.GetDataTable("SELECT * FROM STOCK WHERE STOCKID = 503").Rows.Count);
 

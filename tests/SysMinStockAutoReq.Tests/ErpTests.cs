@@ -1,5 +1,4 @@
 using System;
-using System.Collections;
 using System.Data;
 using System.Windows.Forms;
 using Xunit;
@@ -25,12 +24,7 @@ public class ErpTests : IClassFixture<StandIn>
 	void Run(string sql) => lib.RunCommand(sql, null);
 	DataRowCollection Rows(string sql) => lib.GetDataTable(sql).Rows;
 
-	void Insert(string table, params object[] nameValues)
-	{
-		var list = new ArrayList();
-		for (int i = 0; i < nameValues.Length; i += 2) lib.AddParams(list, (string)nameValues[i], nameValues[i + 1]);
-		lib.InsertTable(table, list);
-	}
+	void Insert(string table, params object[] nameValues) => lib.InsertTable(table, StandIn.Params(lib, nameValues));
 
 	[Fact]
 	public void NumberingSharesTheCounterAndCountsUp()

@@ -1,4 +1,5 @@
 using System;
+using System.Collections;
 using System.Diagnostics;
 using System.IO;
 using Xunit;
@@ -30,6 +31,14 @@ public class StandIn : IDisposable
 		var lib = new GlbLibSrv { ServerName = "127.0.0.1," + Port, DatabaseName = "ERP", Sqluser = "sa", Sqlpass = "sa", Companyid = 1, ProgramPath = Folder + "/" };
 		Assert.True(lib.Connectdb(), lib.ConHata);
 		return lib;
+	}
+
+	/// <summary>Parameters from name, value pairs, as GlbLibSrv's callers build them.</summary>
+	public static ArrayList Params(GlbLibSrv lib, params object[] nameValues)
+	{
+		var list = new ArrayList();
+		for (int i = 0; i < nameValues.Length; i += 2) lib.AddParams(list, (string)nameValues[i], nameValues[i + 1]);
+		return list;
 	}
 
 	public string Log => File.Exists(Folder + "/BellavexEntegrasyon.log") ? File.ReadAllText(Folder + "/BellavexEntegrasyon.log") : "";
