@@ -22,6 +22,8 @@ class Column
 	public string Name;
 	public Kind Kind;
 	public byte Precision = 18, Scale;
+	public string Table, BaseName; // browse mode: the base table and column
+	public bool Key;
 }
 
 class ResultSet
@@ -112,7 +114,7 @@ static class Engine
 	static readonly HashSet<string> Starts = new() { "DECLARE", "EXEC", "EXECUTE" };
 	static readonly HashSet<string> AfterShort = new() { "SELECT", "INSERT", "UPDATE", "DELETE", "SET", "DECLARE", "EXEC", "EXECUTE" };
 
-	/// <summary>Splits a batch at top-level semicolons; DECLARE and EXEC statements end where the next statement starts.</summary>
+	/// <summary>Splits a batch at top-level semicolons, before SET outside UPDATE; DECLARE and EXEC statements end where the next statement starts.</summary>
 	public static List<List<Tok>> SplitStatements(List<Tok> toks)
 	{
 		var result = new List<List<Tok>>();
@@ -127,7 +129,7 @@ static class Engine
 				cur = new List<Tok>();
 				continue;
 			}
-			if (depth == 0 && t.Kind == 'w' && cur.Count > 0 && (Starts.Contains(t.Up) || (Starts.Contains(cur[0].Up) && AfterShort.Contains(t.Up))))
+			if (depth == 0 && t.Kind == 'w' && cur.Count > 0 && (Starts.Contains(t.Up) || (t.Is("SET") && !cur[0].Is("UPDATE")) || (Starts.Contains(cur[0].Up) && AfterShort.Contains(t.Up))))
 			{
 				result.Add(cur);
 				cur = new List<Tok>();
@@ -234,6 +236,7 @@ class Session : IDisposable
 {
 	readonly SqliteConnection conn;
 	SqliteTransaction tx;
+	bool fmtOnly, browse;
 
 	public Session(string database)
 	{
@@ -299,7 +302,9 @@ CREATE TEMP VIEW syscolumns AS SELECT o.id, p.name FROM sysobjects o JOIN pragma
 		}
 		else if (first == "SET")
 		{
-			// SET options (NOCOUNT, FMTONLY, ...) have no counterpart here.
+			// FMTONLY: result sets without rows; NO_BROWSETABLE: base tables and keys with them. Other options have no counterpart here.
+			if (st.Count == 3 && st[1].Is("FMTONLY")) fmtOnly = st[2].Is("ON");
+			if (st.Count == 3 && st[1].Is("NO_BROWSETABLE")) browse = st[2].Is("ON");
 		}
 		else
 		{
@@ -309,8 +314,6 @@ CREATE TEMP VIEW syscolumns AS SELECT o.id, p.name FROM sysobjects o JOIN pragma
 				sink.Items.Add(first is "INSERT" or "UPDATE" or "DELETE" ? (long)r.RecordsAffected : -1L);
 				return;
 			}
-			var set = new ResultSet();
-			string[] decl = Decltypes(r.FieldCount);
 			var raw = new List<object[]>();
 			while (r.Read())
 			{
@@ -318,14 +321,10 @@ CREATE TEMP VIEW syscolumns AS SELECT o.id, p.name FROM sysobjects o JOIN pragma
 				r.GetValues(row);
 				raw.Add(row);
 			}
-			for (int i = 0; i < r.FieldCount; i++)
-			{
-				var col = Engine.DeclaredColumn(r.GetName(i), decl[i]);
-				if (decl[i] == null) col.Kind = Engine.InferKind(raw.Select(x => x[i]));
-				set.Columns.Add(col);
-			}
-			foreach (var row in raw)
-				set.Rows.Add(row.Select((v, i) => Engine.Convert(v, set.Columns[i].Kind)).ToArray());
+			var set = new ResultSet { Columns = Columns(r, raw) };
+			if (!fmtOnly)
+				foreach (var row in raw)
+					set.Rows.Add(row.Select((v, i) => Engine.Convert(v, set.Columns[i].Kind)).ToArray());
 			sink.Items.Add(set);
 		}
 	}
@@ -345,14 +344,27 @@ CREATE TEMP VIEW syscolumns AS SELECT o.id, p.name FROM sysobjects o JOIN pragma
 	static object Variable(Dictionary<string, object> vars, string name) =>
 		vars.TryGetValue(name, out var value) ? value : throw new Exception("Must declare the scalar variable \"" + name + "\".");
 
-	/// <summary>The declared SQL types of the last statement's result columns (null for an expression).</summary>
-	string[] Decltypes(int count)
+	/// <summary>The last statement's result columns: the declared SQL type (an expression takes the type of its values)
+	/// and, in browse mode, the base table, base column and primary key.</summary>
+	List<Column> Columns(SqliteDataReader r, List<object[]> rows)
 	{
-		var result = new string[count];
-		if (raw.sqlite3_prepare_v2(conn.Handle, lastSql, out var stmt) != raw.SQLITE_OK) return result;
+		var columns = new List<Column>();
+		bool prepared = raw.sqlite3_prepare_v2(conn.Handle, lastSql, out var stmt) == raw.SQLITE_OK;
 		using (stmt)
-			for (int i = 0; i < count; i++) result[i] = raw.sqlite3_column_decltype(stmt, i).utf8_to_string();
-		return result;
+			for (int i = 0; i < r.FieldCount; i++)
+			{
+				string decl = prepared ? raw.sqlite3_column_decltype(stmt, i).utf8_to_string() : null;
+				var col = Engine.DeclaredColumn(r.GetName(i), decl);
+				if (decl == null) col.Kind = Engine.InferKind(rows.Select(x => x[i]));
+				if (prepared && browse && (col.Table = raw.sqlite3_column_table_name(stmt, i).utf8_to_string()) != null)
+				{
+					col.BaseName = raw.sqlite3_column_origin_name(stmt, i).utf8_to_string();
+					raw.sqlite3_table_column_metadata(conn.Handle, null, col.Table, col.BaseName, out _, out _, out _, out int key, out _);
+					col.Key = key != 0;
+				}
+				columns.Add(col);
+			}
+		return columns;
 	}
 
 	/// <summary>SELECT @a = expr, @b = expr [FROM ...] and SET @a = expr: the last row's values go to the variables.</summary>

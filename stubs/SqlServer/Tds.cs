@@ -255,6 +255,7 @@ class TdsConnection
 				TypeInfo(w, c);
 				BVarChar(w, c.Name);
 			}
+			BrowseInfo(w, set.Columns);
 			foreach (var row in set.Rows)
 			{
 				w.Write((byte)0xD1);
@@ -274,6 +275,34 @@ class TdsConnection
 		BVarChar(w, server);
 		BVarChar(w, proc);
 		w.Write(1);
+	}
+
+	/// <summary>Browse mode: TABNAME (the base tables) and COLINFO (each column's table number, status and base name).</summary>
+	static void BrowseInfo(BinaryWriter w, List<Column> columns)
+	{
+		var tables = columns.Where(c => c.Table != null).Select(c => c.Table).Distinct().ToList();
+		if (tables.Count == 0) return;
+		w.Write((byte)0xA4);
+		w.Write((ushort)tables.Sum(t => 3 + t.Length * 2));
+		foreach (var t in tables)
+		{
+			w.Write((byte)1);
+			w.Write((ushort)t.Length);
+			w.Write(Encoding.Unicode.GetBytes(t));
+		}
+		var info = new BinaryWriter(new MemoryStream(), Encoding.Unicode);
+		for (int i = 0; i < columns.Count; i++)
+		{
+			var c = columns[i];
+			bool renamed = c.Table != null && c.BaseName != c.Name;
+			info.Write((byte)(i + 1));
+			info.Write((byte)(tables.IndexOf(c.Table) + 1));
+			info.Write((byte)((c.Table == null ? 0x04 : 0) | (c.Key ? 0x08 : 0) | (renamed ? 0x20 : 0)));
+			if (renamed) BVarChar(info, c.BaseName);
+		}
+		w.Write((byte)0xA5);
+		w.Write((ushort)info.BaseStream.Length);
+		w.Write(((MemoryStream)info.BaseStream).ToArray());
 	}
 
 	static void TypeInfo(BinaryWriter w, Column c)

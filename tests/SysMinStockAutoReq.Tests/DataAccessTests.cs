@@ -1,5 +1,7 @@
 using System;
 using System.Data;
+using System.Data.SqlClient;
+using System.Linq;
 using System.Net;
 using System.Net.Sockets;
 using Xunit;
@@ -37,6 +39,23 @@ public class DataAccessTests : IClassFixture<StandIn>
 
 		Assert.Null(lib.GetDataTable("SELECT * FROM NOSUCHTABLE"));
 		Assert.Contains("no such table: NOSUCHTABLE", server.Log);
+	}
+
+	[Fact]
+	public void CreateDataAdaptorSavesAddedChangedAndDeletedRows()
+	{
+		var lib = server.Connect();
+		foreach (int id in new[] { 1, 2, 3 })
+			lib.InsertTable("BANK", StandIn.Params(lib, "COMPANYID", 1, "BANKID", id, "BANKNAME", "Banka " + id));
+		var da = lib.CreateDataAdaptor(new SqlDataAdapter(), "SELECT * FROM BANK");
+		var table = new DataTable();
+		da.Fill(table);
+		table.Rows.Add(1, 4, "Banka 4");
+		table.Select("BANKID = 2")[0]["BANKNAME"] = "Yeni";
+		table.Select("BANKID = 3")[0].Delete();
+		Assert.Equal(3, da.Update(table));
+		var saved = lib.GetDataTable("SELECT BANKID, BANKNAME FROM BANK ORDER BY BANKID");
+		Assert.Equal(new[] { "1 Banka 1", "2 Yeni", "4 Banka 4" }, saved.Rows.Cast<DataRow>().Select(r => r[0] + " " + r[1]));
 	}
 
 	[Fact]
