@@ -112,7 +112,7 @@ static class Engine
 	}
 
 	static readonly HashSet<string> Starts = new() { "DECLARE", "EXEC", "EXECUTE" };
-	static readonly HashSet<string> AfterShort = new() { "SELECT", "INSERT", "UPDATE", "DELETE", "SET", "DECLARE", "EXEC", "EXECUTE" };
+	static readonly HashSet<string> AfterShort = new() { "SELECT", "INSERT", "UPDATE", "DELETE", "DECLARE", "EXEC", "EXECUTE" };
 
 	/// <summary>Splits a batch at top-level semicolons, before SET outside UPDATE; DECLARE and EXEC statements end where the next statement starts.</summary>
 	public static List<List<Tok>> SplitStatements(List<Tok> toks)
