@@ -929,7 +929,7 @@ public class GlbLibSrv
             if (Frac(dMyround) >= 0.49999)
                 dMyround = dMyround - Frac(dMyround) + 1;
             else
-                dMyround = Convert.ToInt32(dMyround);
+                dMyround = Convert.ToInt64(dMyround);
 
             Sonuc = dMyround / 100;
             dMyround = Sonuc;
@@ -1176,6 +1176,7 @@ public class GlbLibSrv
 		Sqlpass = Rsysini.ReadLine();
 		Companyid = StrToInt(Rsysini.ReadLine());
 		Cperiodid = StrToInt(Rsysini.ReadLine());
+		Rsysini.Close();
 		return true;
 	}
 
@@ -1643,6 +1644,7 @@ public class GlbLibSrv
 					ServerName, DatabaseName, Sqluser, Sqlpass, AppName, Deviceid);    
 			}
 			ConHata = "";
+			if(dbGlobal != null) dbGlobal.Close();
 			dbGlobal = new SqlConnection(ConnString);
 			// Clears the pool for this connection string so the next open does not reuse a pooled
 			// physical connection.
@@ -2789,7 +2791,7 @@ public class GlbLibSrv
 		}
 		catch
 		{
-			WriteIniFile.Close();
+			if(WriteIniFile != null) WriteIniFile.Close();
 			if(inWriteLog) inWriteLog = false;
 		}
 	}
@@ -3001,7 +3003,7 @@ public class GlbLibSrv
 
 	/// <summary>
 	/// Asks the database procedure GETTABLEMAXVALUE for the id through an output parameter. Errors
-	/// are logged, and -1 is returned.
+	/// are logged and thrown again.
 	/// </summary>
 	public int GetTableMaxValue_(string tblname, string fieldname)
 	{
@@ -3021,12 +3023,13 @@ public class GlbLibSrv
 		catch(SqlException dbError)
 		{
 			WriteLog("GetTableMaxValue Sql : " + dbError.Message);
+			throw new Exception(dbError.Message);
 		}
 		catch(Exception E)
 		{
 			WriteLog("GetTableMaxValue: " + E.Message);
+			throw new Exception(E.Message);
 		}
-		return -1;
 	}
 
 	/// <summary>
@@ -3060,7 +3063,7 @@ public class GlbLibSrv
 	/// <summary>
 	/// The next id is the larger of MAX(field)+1 and the counter kept in FIELDMAXVALUE, and the
 	/// counter is then updated or created. STOCKTRANS ids come only from MAX+1 and never touch the
-	/// counter. Errors return 0.
+	/// counter. Errors are logged and thrown again.
 	/// </summary>
 	public int GetTableMaxValue(string tblname, string fieldname, string WhereString)
 	{
@@ -3111,12 +3114,13 @@ public class GlbLibSrv
 		catch(SqlException dbError)
 		{
 			WriteLog("GetTableMaxValue Sql : " + dbError.Message);
+			throw new Exception(dbError.Message);
 		}
 		catch(Exception E)
 		{
 			WriteLog("GetTableMaxValue: " + E.Message);
+			throw new Exception(E.Message);
 		}
-		return 0;
 	}
 
 	/// <summary>
@@ -3538,7 +3542,7 @@ public class GlbLibSrv
 
 			// Lot hareketleri varsa her lot için ayrı stok hareketi yazılıyor
 			DataTable dtLots = GetDataTable("SELECT STOCKLOTSID, QUANTITY FROM STOCKLOTSTRANS WHERE " + CompanyWhere() +
-				" AND ROOT = " + VRoot + " AND ROOTID = " + VRootId + " AND UNITIDTRANS = " + dr["STOCKID"].ToString());
+				" AND ROOT = " + VRoot + " AND ROOTID = " + VRootId + " AND STOCKID = " + dr["STOCKID"].ToString());
 			for(int l = 0; l < dtLots.Rows.Count; l++)
 			{
 				dr = dtLots.Rows[l];

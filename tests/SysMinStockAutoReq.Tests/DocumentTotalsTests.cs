@@ -90,6 +90,7 @@ public class DocumentTotalsTests
 		var lib = new GlbLibSrv();
 		Assert.Equal(1.24, lib.MyRound(1.235));
 		Assert.Equal(1.23, lib.MyRound(1.234));
+		Assert.Equal(25000000, lib.MyRound(25000000));
 		Assert.Equal(2.35, lib.CutRound(2.345, 2));
 		Assert.Equal(2.34, lib.CutRound(2.344, 2));
 		Assert.Equal(14.5, lib.IskontoBul(100, new double[] { 10, 5 }));

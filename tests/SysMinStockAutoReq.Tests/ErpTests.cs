@@ -136,6 +136,13 @@ public class ErpTests : IClassFixture<StandIn>
 		Assert.Equal(2, moves.Count);
 		Assert.Equal(new object[] { 2, 3549, 4.0, 0.0, 40.0, 2 }, new[] { moves[0]["ITEMNO"], moves[0]["TRANSTYPE"], moves[0]["QENTRY"], moves[0]["QEXIT"], moves[0]["TOTAL"], moves[0]["DEPOTID"] });
 		Assert.Equal(new object[] { 3, 3550, 0.0, 4.0, 1 }, new[] { moves[1]["ITEMNO"], moves[1]["TRANSTYPE"], moves[1]["QENTRY"], moves[1]["QEXIT"], moves[1]["DEPOTID"] });
+
+		// Each lot of the item's stock gets its own posting; a lot of another stock on the document does not.
+		Run("INSERT INTO STOCKLOTSTRANS VALUES (1, 304, 1, 10, 5, 1), (1, 304, 1, 10, 6, 3), (1, 304, 1, 11, 7, 2)");
+		lib.StokHareketOlustur(304, 1, 1, true);
+		var lots = Rows("SELECT STOCKLOTSID, QENTRY FROM STOCKTRANS WHERE STOCKLOTSID > 0 ORDER BY ITEMNO");
+		Assert.Equal(new object[] { 5, 1.0, 6, 3.0 }, new[] { lots[0][0], lots[0][1], lots[1][0], lots[1][1] });
+		Assert.Equal(2, lots.Count);
 	}
 
 	[Fact]

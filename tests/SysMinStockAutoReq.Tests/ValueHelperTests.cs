@@ -105,6 +105,7 @@ public class ValueHelperTests
 		Assert.EndsWith(" while testing", lines[2]);
 		Assert.Contains("Exception broken Hata : Sayı : 1", lines[3]);
 		Assert.Contains("Metod : WriteLogAndExceptionLogAppendToTheLogBesideTheProgram", lines[3]);
+		new GlbLibSrv { ProgramPath = lib.ProgramPath + "missing/" }.WriteLog("nowhere to write");
 	}
 
 	[Fact]
