@@ -11,6 +11,9 @@ namespace SysMinStockAutoReq
     public class WindowsService : ServiceBase
     {
         System.Timers.Timer timer;
+        // Set while the service is paused or stopped, so that a run still in progress leaves the
+        // timer off when it ends.
+        bool stopped;
         private GlbLibSrv SRVLib = new GlbLibSrv();
         private System.ComponentModel.IContainer components = null;
         public WindowsService()
@@ -45,7 +48,7 @@ namespace SysMinStockAutoReq
             // with the next 5-second tick and create a duplicate request for the same shortages.
             timer.Enabled = false;
             insertRequest();
-            timer.Enabled = true;
+            if (!stopped) timer.Enabled = true;
         }
 
         private void insertRequest()
@@ -112,10 +115,12 @@ FROM (
                         DataTable dt = SRVLib.GetDataTable("SELECT * FROM REQUEST WHERE 0=1");
                         DataTable dti = SRVLib.GetDataTable("SELECT * FROM REQUESTITEM WHERE 0=1");
 
+                        SRVLib.BeginTransaction();
                         DataRow row = dt.NewRow();
                         row["COMPANYID"] = SRVLib.Companyid;
                         row["CPERIODID"] = SRVLib.Cperiodid;
-                        // The receipt id is read before the transaction begins.
+                        // The receipt id and number are taken inside the transaction, so no other
+                        // writer gets the same ones.
                         row["RECEIPTID"] = SRVLib.GetTableMaxValue_("REQUEST", "RECEIPTID");
                         row["TRANSTYPE"] = 322;
                         row["TRANSDATE"] = SRVLib.GetDate().Date;
@@ -155,7 +160,6 @@ FROM (
 
                         // The header and all of its lines are inserted inside one transaction.
                         // This keeps a request from being saved without its items.
-                        SRVLib.BeginTransaction();
                         cParams.Clear();
                         // Every column of the empty schema becomes a parameter, including any that
                         // were never set on the row.
@@ -191,17 +195,20 @@ FROM (
         protected override void OnStop()
         {
             // The timer is stopped so that no further ticks start. A run that is already in
-            // progress is not waited on.
+            // progress is not waited on, and leaves the timer off when it ends.
+            stopped = true;
             timer.Stop();
             timer = null;
         }
         protected override void OnPause()
         {
+            stopped = true;
             timer.Stop();
             base.OnPause();
         }
         protected override void OnContinue()
         {
+            stopped = false;
             timer.Start();
             base.OnContinue();
         }

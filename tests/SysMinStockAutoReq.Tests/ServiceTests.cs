@@ -3,6 +3,7 @@ using System.Data;
 using System.IO;
 using System.Reflection;
 using System.Threading;
+using System.Threading.Tasks;
 using System.Windows.Forms;
 using Xunit;
 
@@ -128,6 +129,9 @@ public class ServiceTests : IClassFixture<StandIn>
 		Ticks(1);
 		Assert.Equal(0, Requests());
 		Assert.Contains("insertRequest :", File.ReadAllText(logFile));
+		// The receipt id and number were taken inside the transaction, so they were rolled back too.
+		Assert.Equal(7, db.GetDataTable("SELECT MAXVALUE FROM FIELDMAXVALUE").Rows[0][0]);
+		Assert.Equal("TLP000041", db.GetDataTable("SELECT PARAMVALUE FROM UPSYSPARAM").Rows[0][0]);
 	}
 
 	[Fact]
@@ -144,5 +148,28 @@ public class ServiceTests : IClassFixture<StandIn>
 		for (int i = 0; i < 50 && Requests() == 0; i++) Thread.Sleep(100);
 		service.Stop();
 		Assert.Equal(1, Requests());
+
+		// A run that another writer's transaction holds up is still going when the service pauses,
+		// then when it stops: it ends, and leaves the timer off.
+		service = new Service();
+		service.Start(3600000);
+		Card(2, 5, 1);
+		HeldTick(service, service.Pause);
+		Assert.False(service.Timer.Enabled);
+		service.Continue();
+		Card(3, 5, 1);
+		HeldTick(service, service.Stop);
+		Assert.Equal(3, Requests());
+	}
+
+	void HeldTick(Service service, Action control)
+	{
+		db.BeginTransaction();
+		db.RunCommand("UPDATE FIELDMAXVALUE SET MAXVALUE = MAXVALUE", null);
+		var run = Task.Run(() => service.Tick());
+		Thread.Sleep(500);
+		control();
+		db.CommitTransaction();
+		run.Wait();
 	}
 }
