@@ -978,8 +978,8 @@ public class GlbLibSrv
         RECEIPTYPENESTLE = StrToInt(XmlDegerAl("SYSTEM.XML", "RECEIPTYPENESTLE"));
         RECEIPTYPETAHSILAT= StrToInt(XmlDegerAl("SYSTEM.XML", "RECEIPTYPETAHSILAT"));
         RECEIPTYPEIADE = StrToInt(XmlDegerAl("SYSTEM.XML", "RECEIPTYPEIADE"));
-        if (XmlDegerAl("SYSTEM.XML", "VROOT") == "Checked") VRoot = 103;
-        else VRoot = 101;
+        if (XmlDegerAl("SYSTEM.XML", "VROOT") == "Checked") VRoot = RL.SatisSiparis_103;
+        else VRoot = RL.SatisFatura_101;
         return true;
     }
 
@@ -2303,7 +2303,7 @@ public class GlbLibSrv
 	public bool SetTransTypeDebitCredit(int VRoot, string KartName, ref int VTransType, ref double VDebit, ref double VCredit, double Total)
 	{
 		if(Total == 0 || VRoot == 0) return false;
-		if(VRoot == 304)
+		if(VRoot == RL.StokTransfer_304)
 		{
 			// stok transferinde giriş/çıkış burada belirlenmiyor
 			return true;
@@ -2315,9 +2315,9 @@ public class GlbLibSrv
 			VCredit = Total;
 			return true;
 		}
-		else if((VRoot == 503 || VRoot == 511) && (KartName == "ACT" || KartName == "CASH"))
+		else if((VRoot == RL.MusteriCekGiris_503 || VRoot == RL.MusteriSenetGiris_511) && (KartName == "ACT" || KartName == "CASH"))
 		{
-			if(VRoot == 503) VTransType = 3514; else VTransType = 3533;
+			if(VRoot == RL.MusteriCekGiris_503) VTransType = 3514; else VTransType = 3533;
 			if(KartName == "ACT")
 			{
 				VDebit = 0;
