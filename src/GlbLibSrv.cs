@@ -391,7 +391,7 @@ public class GlbLibSrv
 		{
 			return src.GetType().GetProperty(propName).GetValue(src, null);
 		}
-		catch(Exception E)
+		catch
 		{
 			return null;
 		}
@@ -918,7 +918,7 @@ public class GlbLibSrv
             dMyround = Convert.ToDouble(dMyround.ToString());
             sTutar = dMyround.ToString();
         }
-        catch (Exception E)
+        catch
         {
             sTutar = "0";
         }
@@ -1036,7 +1036,7 @@ public class GlbLibSrv
 			if(Y == 0) FloatsEqual = (X == Y || Math.Abs(1.0 - Y / X) <=  1E-07);
 				else FloatsEqual = (X == Y ||  Math.Abs(1.0 - X / Y) <= 1E-07);
 		}  
-		catch(Exception E)
+		catch
 		{ 
 			FloatsEqual = false;
 		} 
@@ -1323,7 +1323,7 @@ public class GlbLibSrv
 			DateTime newdate = StrToDateTime(value);
 			return newdate.TimeOfDay;
 		}
-		catch(Exception E)
+		catch
 		{
 			return TimeSpan.ParseExact("00:00:00", "HH\\:mm\\:ss",
 				System.Globalization.CultureInfo.InvariantCulture);
