@@ -985,9 +985,7 @@ public class GlbLibSrv
 
     public string DecimalSeperator()
     {
-        System.Globalization.NumberFormatInfo invariantInfo = System.Globalization.CultureInfo.CurrentCulture.NumberFormat;
-        string seperator = invariantInfo.NumberDecimalSeparator;
-        return seperator;
+        return System.Globalization.CultureInfo.CurrentCulture.NumberFormat.NumberDecimalSeparator;
     }
 
     /// <summary>
@@ -1064,8 +1062,7 @@ public class GlbLibSrv
 
 	internal double OranBul(object Field, double Oran) 
 	{ 
-		double OranBul = OranBulValue(StrToFloat(Field.ToString()), Oran); 
-		return OranBul;
+		return OranBulValue(StrToFloat(Field.ToString()), Oran);
 	}
 
 	public int GetActId(string VActNo)
@@ -1081,7 +1078,7 @@ public class GlbLibSrv
 				result = 0;
 
 			}
-			else result = FieldToInt(dt.Rows[0]["ACTID"].ToString());
+			else result = FieldToInt(dt.Rows[0]["ACTID"]);
 			return result;
 		}
 	}
@@ -1099,7 +1096,7 @@ public class GlbLibSrv
 				result = 0;
 
 			}
-			else result = FieldToInt(dt.Rows[0]["BANKID"].ToString());
+			else result = FieldToInt(dt.Rows[0]["BANKID"]);
 			return result;
 		}
 	}
@@ -1135,7 +1132,7 @@ public class GlbLibSrv
 				result = 0;
 
 			}
-			else result = FieldToInt(dt.Rows[0]["STOCKID"].ToString());
+			else result = FieldToInt(dt.Rows[0]["STOCKID"]);
 			return result;
 		}
 	}
@@ -1560,7 +1557,6 @@ public class GlbLibSrv
 	{
 		try
 		{
-			bool Donecek;
 			  
 
 			string trefsql = "SELECT PSHIFTTIMEID, SHIFT, STARTTIME, FINISHTIME FROM PSHIFTTIME "+
@@ -1570,8 +1566,7 @@ public class GlbLibSrv
 			 
 			for(int i = 0; i <= dtShift.Rows.Count - 1; i++)
 			{
-				Donecek = vardiya == dtShift.Rows[i]["SHIFT"].ToString();
-				if(Donecek) return StrToInt(dtShift.Rows[i]["PSHIFTTIMEID"].ToString());
+				if(vardiya == dtShift.Rows[i]["SHIFT"].ToString()) return StrToInt(dtShift.Rows[i]["PSHIFTTIMEID"].ToString());
 			}
 			  
 			return 0;
@@ -1664,7 +1659,7 @@ public class GlbLibSrv
 				WriteLog("Lorvilio Mirror Server'a Bağlanırken Hata : " + dbError.Message);
 			else
 				WriteLog("Lorvilio Server'a Bağlanırken Hata : " + dbError.Message);
-			ConHata = dbError.Message.ToString();
+			ConHata = dbError.Message;
 			return false;
 		}
 	}
@@ -1692,9 +1687,9 @@ public class GlbLibSrv
 		// Saniye Bilgisi Tarih Formatına Çeviriliyor
 		string VsnZaman = "";
 		if(VSn == "") return VsnZaman;
-		int VsnGun = StrToInt((StrToInt(VSn.ToString()) / (24 * 3600)).ToString());
-		int VsnSat = StrToInt(((StrToInt(VSn.ToString()) - (VsnGun) * (24 * 3600)) / 3600).ToString());
-		int VsnDak = StrToInt(((StrToInt(VSn.ToString()) - (VsnGun) * (24 * 3600) - VsnSat * 3600) / 60).ToString());
+		int VsnGun = StrToInt(VSn) / (24 * 3600);
+		int VsnSat = (StrToInt(VSn) - (VsnGun) * (24 * 3600)) / 3600;
+		int VsnDak = (StrToInt(VSn) - (VsnGun) * (24 * 3600) - VsnSat * 3600) / 60;
 		int VsnSan = StrToInt(VSn) - (VsnGun) * (24 * 3600) - (VsnSat) * 3600 - (VsnDak) * 60;
 		if(VsnGun > 0) VsnZaman = VsnGun + " g";
 		if(VsnSat > 0) VsnZaman = VsnZaman + " " + VsnSat + " sa";
@@ -1711,9 +1706,9 @@ public class GlbLibSrv
 		// Saniye Bilgisi Tarih Formatına Çeviriliyor
 		string VsnZaman = "";
 		if(VSn == "") return VsnZaman;
-		int VsnGun = StrToInt((StrToInt(VSn.ToString()) / (24 * 3600)).ToString());
-		int VsnSat = StrToInt(((StrToInt(VSn.ToString()) - (VsnGun) * (24 * 3600)) / 3600).ToString());
-		int VsnDak = StrToInt(((StrToInt(VSn.ToString()) - (VsnGun) * (24 * 3600) - VsnSat * 3600) / 60).ToString());
+		int VsnGun = StrToInt(VSn) / (24 * 3600);
+		int VsnSat = (StrToInt(VSn) - (VsnGun) * (24 * 3600)) / 3600;
+		int VsnDak = (StrToInt(VSn) - (VsnGun) * (24 * 3600) - VsnSat * 3600) / 60;
 		int VsnSan = StrToInt(VSn) - (VsnGun) * (24 * 3600) - (VsnSat) * 3600 - (VsnDak) * 60;
 		if(VsnGun > 0) VsnZaman = VsnGun + " g";
 		if(VsnSat > 0) VsnZaman = VsnZaman + " " + VsnSat + " sa";
@@ -1766,7 +1761,7 @@ public class GlbLibSrv
 	/// </summary>
 	public double StrToFloatWithDesSep(string str)
 	{
-		if((object)str == null) str = "";
+		if(str == null) str = "";
 		try
 		{
 			if(str == "-" || str == "--") str = "0";
@@ -1897,23 +1892,23 @@ public class GlbLibSrv
 	{
 		try
 		{
-			if(str == "") return Convert.ToDecimal(0);
+			if(str == "") return 0;
 			return Convert.ToDecimal(str);
 		}
 		catch
 		{
-			return Convert.ToDecimal(0);
+			return 0;
 		}
 	}
 
-	public decimal FloatToDecimal(double str) {
+	public decimal FloatToDecimal(double value) {
 		try
 		{
-			return Convert.ToDecimal(str);
+			return Convert.ToDecimal(value);
 		}
 		catch
 		{
-			return Convert.ToDecimal(0);
+			return 0;
 		}
 
 	}
@@ -2140,7 +2135,7 @@ public class GlbLibSrv
 		try
 		{
 			objCommand = CreateCommand(sqlString, SqlParams);
-			int records = objCommand.ExecuteNonQuery();
+			objCommand.ExecuteNonQuery();
 			objCommand.Parameters.Clear();
 			return "ok";
 		}
@@ -2908,8 +2903,7 @@ public class GlbLibSrv
 	{
 		DateTime dt = new DateTime(TarihSaat.Year, TarihSaat.Month, TarihSaat.Day);
 		TimeSpan tspan = TarihSaat - dt;
-		double dblsecond = tspan.TotalSeconds;
-		return (int)dblsecond;
+		return (int)tspan.TotalSeconds;
 	}
 
 	/// <summary>
@@ -2960,8 +2954,7 @@ public class GlbLibSrv
 	public object GetScalarValue(string sqlString)
 	{
 		SqlCommand objCommand = CreateCommand(sqlString, null);
-		object Val = objCommand.ExecuteScalar(); 
-		return Val;
+		return objCommand.ExecuteScalar();
 	}
 
 	/// <summary>
@@ -3171,7 +3164,7 @@ public class GlbLibSrv
 				if(fislef != "")
 				{
 					if(fisright.Length > NewVal.Length)
-						if(fislef[fislef.Length-1] == Convert.ToChar("0"))
+						if(fislef[fislef.Length-1] == '0')
 							fislef = fislef.Substring(0, fislef.Length-1);
 				}
 
@@ -3278,8 +3271,7 @@ public class GlbLibSrv
 		try
 		{
 			DataTable tarihdt = GetDataTableForTarih("SELECT GETDATE() TARIH");
-			DateTime vTarih = Convert.ToDateTime(tarihdt.Rows[0]["TARIH"]);
-			return vTarih;
+			return Convert.ToDateTime(tarihdt.Rows[0]["TARIH"]);
 		}
 		catch
 		{
@@ -3476,7 +3468,7 @@ public class GlbLibSrv
 			DataRow dr  = dsTemp.Rows[i];
 			st.StockId = StrToInt(dr["STOCKID"].ToString());
 			st.ActId = StrToInt(dr["ACTID"].ToString());
-			st.TransDate = FieldToDateTime(dr["TRANSDATE"].ToString());
+			st.TransDate = FieldToDateTime(dr["TRANSDATE"]);
 			ArrayList SQLParams = new ArrayList();
 			AddParams(SQLParams, "COMPANYID", Companyid);
 			AddParams(SQLParams, "CPERIODID", Cperiodid);
