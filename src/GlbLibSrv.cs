@@ -3094,11 +3094,11 @@ public class GlbLibSrv
 				}
 				else
 				{
-					ArrayList SQlParams = new ArrayList();
-					AddParameterValue("@MAXVALUE", nextvalue, SqlDbType.Int, 8, SQlParams);
-					AddParameterValue("@tblname", tblname, SQlParams);
-					AddParameterValue("@fieldname", fieldname, SQlParams);
-					RunCommand("INSERT INTO FIELDMAXVALUE (TABLENAME,FIELDNAME,MAXVALUE) VALUES(@tblname,@fieldname,@MAXVALUE)", SQlParams);
+					ArrayList SQLParams = new ArrayList();
+					AddParameterValue("@MAXVALUE", nextvalue, SqlDbType.Int, 8, SQLParams);
+					AddParameterValue("@tblname", tblname, SQLParams);
+					AddParameterValue("@fieldname", fieldname, SQLParams);
+					RunCommand("INSERT INTO FIELDMAXVALUE (TABLENAME,FIELDNAME,MAXVALUE) VALUES(@tblname,@fieldname,@MAXVALUE)", SQLParams);
 				
 				}
 			}
